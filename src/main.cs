@@ -241,7 +241,7 @@ public class main : MonoBehaviour
 	{
 		// This file marks that the game has started before. The tips show only on the very first
 		// launch.
-		string url = Application.persistentDataPath + "\\frst.txt";
+		string url = Application.persistentDataPath + "/frst.txt";
 		if (File.Exists (url)) {
 			closeTips (); 
 		} else {
@@ -490,7 +490,7 @@ public class main : MonoBehaviour
 					}
 				}
 				if (!win) {
-					string url = Application.persistentDataPath + "\\rcrd.txt";
+					string url = Application.persistentDataPath + "/rcrd.txt";
 					int record = 0;
 					if (File.Exists (url)) {
 						// The record file holds one integer written below. If its text is not a
@@ -917,7 +917,7 @@ public class main : MonoBehaviour
 
 	public void HandleOnAdLeavingApplication (object sender, System.EventArgs args)
 	{
-		string url = Application.persistentDataPath + "\\chck.txt";
+		string url = Application.persistentDataPath + "/chck.txt";
 		// The moment the user leaves through the advert is saved for the check in
 		// checkIfCanShowAd.
 		File.WriteAllText (url, DateTime.Now.ToString ());
@@ -927,7 +927,7 @@ public class main : MonoBehaviour
 	bool checkIfCanShowAd ()
 	{
 		try {
-			string url = Application.persistentDataPath + "\\chck.txt";
+			string url = Application.persistentDataPath + "/chck.txt";
 			if (File.Exists (url)) {
 				DateTime date = Convert.ToDateTime (File.ReadAllText (url));
 				// Ads are shown when the stored time is within 10 minutes of now or when no file
