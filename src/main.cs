@@ -726,6 +726,8 @@ public class main : MonoBehaviour
 				if (i > caretPoints.Count - 1) {
 					caretMoveNow = false;
 					caret.SetActive (false);
+					cellDestroy (startCell, true, true);
+					cellDestroy (endCell, true, true);
 					yield break;
 				}
 			}

@@ -95,4 +95,62 @@ public class jobs
 		game.start ();
 		Assert.DoesNotContain ("tips", game.board ());
 	}
+
+	[Fact]
+	public void matching_pair_leaves_and_other_pictures_are_refused ()
+	{
+		start ();
+		name ("cell_3", (0, 0), (0, 1));
+		name ("cell_4", (1, 0));
+		name ("cell_5", (1, 1));
+		int before = time;
+		double clock = Engine.time;
+		match ((0, 0), (0, 1));
+		Assert.True (game.tile (0, 0) == null && game.tile (0, 1) == null);
+		Assert.Equal (1, explosions (0, 0));
+		Assert.Equal (1, explosions (0, 1));
+		while (Engine.time < clock + 1 - 1e-6)
+			Engine.Frame ();
+		Assert.Equal (before + 4 - 1, time);
+		match ((1, 0), (1, 1));
+		Assert.Equal (1, played ("wrong"));
+		Assert.True (game.tile (1, 0) != null && game.tile (1, 1) != null);
+		Assert.Null (main.Instance.startCell);
+	}
+
+	[Fact]
+	public void third_pair_brings_a_new_pair_off_the_slots_just_emptied ()
+	{
+		start ();
+		for (int column = 0; column < 3; column++) {
+			name ("cell_3", (column, 0), (column, 1));
+			match ((column, 0), (column, 1));
+		}
+		Assert.Equal (124, tiles);
+		Assert.True (game.tile (2, 0) == null && game.tile (2, 1) == null);
+		GameObject[] landed = new[] { game.tile (0, 0), game.tile (0, 1), game.tile (1, 0), game.tile (1, 1) }.Where (t => t != null).ToArray ();
+		Assert.Equal (2, landed.Length);
+		Assert.Equal (landed [0].name, landed [1].name);
+	}
+
+	int win ()
+	{
+		name ("cell_3", (0, 0), (0, 1));
+		clear (Enumerable.Range (2, 126).Select (i => (i / 8, i % 8)).Where (s => game.tile (s.Item1, s.Item2).name != "cell_block").ToArray ());
+		match ((0, 0), (0, 1));
+		return time;
+	}
+
+	[Fact]
+	public void win_shows_the_score_keeps_the_record ()
+	{
+		start ();
+		int score = win ();
+		Assert.Contains ("Congratulations! Score: " + score + Environment.NewLine + "New record!", game.board ());
+		Assert.Equal (score.ToString (), File.ReadAllText (data + "/rcrd.txt"));
+		game.start ();
+		main.Instance.changeTime (-10);
+		win ();
+		Assert.Contains ("Record: " + score, game.board ());
+	}
 }
