@@ -124,8 +124,7 @@ public class main : MonoBehaviour
 		while (true) {
 			if (!pause) {
 				while ((true)) {
-					// This retries until it draws a non-block tile. It would never finish if only
-					// blocks were left in the list.
+					// This retries until it draws a non-block tile.
 					tempCell = allCellsList [UnityEngine.Random.Range (0, allCellsList.Count)];
 					if (tempCell != null && !tempCell.name.Contains ("block")) {
 						goldCell = tempCell;
@@ -770,9 +769,8 @@ public class main : MonoBehaviour
 			if (!pause) {
 				if (!canvasTips.enabled) {
 					changeTime (-1);
-					// Time reaching exactly 0 ends the game. Purchases are checked so they never
-					// take time below 0.
-					if (time == 0) {
+					// Time reaching 0 or below ends the game; a purchase may have taken it to 0.
+					if (time <= 0) {
 						camera.transform.position = new Vector3 (20, 20, 20);
 						showWOL ("Time is out", true);
 						yield break;
@@ -811,11 +809,11 @@ public class main : MonoBehaviour
 		canvasMain.enabled = false;
 		canvasWOL.enabled = true;
 		textWOLinfo.text = text;
+		pause = true;
 		if (end) {
 			textWOLinfo.gameObject.SetActive (true);
 			buttonWOLContinue.gameObject.SetActive (false);
 		} else {
-			pause = true;
 			textWOLinfo.gameObject.SetActive (false);
 			buttonWOLContinue.gameObject.SetActive (true);
 		}

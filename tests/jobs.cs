@@ -142,15 +142,35 @@ public class jobs
 	}
 
 	[Fact]
-	public void win_shows_the_score_keeps_the_record ()
+	public void win_shows_the_score_keeps_the_record_and_stops_the_game ()
 	{
 		start ();
 		int score = win ();
 		Assert.Contains ("Congratulations! Score: " + score + Environment.NewLine + "New record!", game.board ());
 		Assert.Equal (score.ToString (), File.ReadAllText (data + "/rcrd.txt"));
+		game.run ("wait 25");
+		Assert.Equal (score, time);
+		Assert.Contains ("Congratulations! Score: " + score, game.board ());
 		game.start ();
 		main.Instance.changeTime (-10);
 		win ();
 		Assert.Contains ("Record: " + score, game.board ());
+	}
+
+	[Fact]
+	public void block_costs_40_and_a_purchase_to_0_ends_the_game ()
+	{
+		start ();
+		name ("cell_block", (0, 0));
+		main.Instance.changeTime (-61);
+		game.run ("tap 0 0");
+		Assert.True (game.tile (0, 0) != null);
+		Assert.Equal (39, time);
+		main.Instance.changeTime (1);
+		game.run ("tap 0 0");
+		Assert.True (game.tile (0, 0) == null);
+		Assert.Equal (0, time);
+		game.run ("wait 1");
+		Assert.Contains ("Time is out", game.board ());
 	}
 }
