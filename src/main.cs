@@ -591,12 +591,8 @@ public class main : MonoBehaviour
 								output = true;
 								caretPoints.Add (point);
 								caretPoints.Add (end);
-							} else {
-								break;
 							}
 						}
-					} else {
-						break;
 					}
 				}
 				if (!output) {
@@ -666,6 +662,7 @@ public class main : MonoBehaviour
 									callCanCalc = true;
 									pointStart = startPoint;
 									pointEnd = endPoint;
+									gotPath = true;
 								}
 							}
 						}
@@ -691,15 +688,10 @@ public class main : MonoBehaviour
 				}
 			}
 		}
-		// Vector3.zero doubles as "not found", so a path whose turn point is exactly at the origin
-		// is treated as missing.
-		if (pointStart != Vector3.zero && pointEnd != Vector3.zero) {
-			gotPath = true;
+		if (gotPath) {
 			caretPoints.Add (pointStart);
 			caretPoints.Add (pointEnd);
 			caretPoints.Add (end);
-		} else {
-			gotPath = false;
 		}
 
 		return gotPath;

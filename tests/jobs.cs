@@ -173,4 +173,25 @@ public class jobs
 		game.run ("wait 1");
 		Assert.Contains ("Time is out", game.board ());
 	}
+
+	[Fact]
+	public void one_turn_path_through_the_second_corner_is_found ()
+	{
+		start ();
+		name ("cell_3", (1, 1), (3, 3));
+		clear ((1, 3), (3, 1), (2, 1), (3, 2));
+		match ((1, 1), (3, 3));
+		Assert.True (game.tile (1, 1) == null && game.tile (3, 3) == null);
+	}
+
+	[Fact]
+	public void two_turn_path_turning_at_the_origin_is_found ()
+	{
+		start ();
+		name ("cell_3", (0, 1), (2, 1));
+		name ("cell_4", (1, 1));
+		clear ((0, 0), (1, 0), (2, 0));
+		match ((0, 1), (2, 1));
+		Assert.True (game.tile (0, 1) == null && game.tile (2, 1) == null);
+	}
 }
