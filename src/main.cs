@@ -922,9 +922,9 @@ public class main : MonoBehaviour
 			string url = Application.persistentDataPath + "/chck.txt";
 			if (File.Exists (url)) {
 				DateTime date = Convert.ToDateTime (File.ReadAllText (url));
-				// Ads are shown when the stored time is within 10 minutes of now or when no file
+				// Ads are shown when the stored time is 10 minutes old or more or when no file
 				// exists. A file that cannot be parsed also allows ads.
-				if (date.AddMinutes (10) >= DateTime.Now) {
+				if (date.AddMinutes (10) <= DateTime.Now) {
 					return true;
 				} else
 					return false;

@@ -194,4 +194,20 @@ public class jobs
 		match ((0, 1), (2, 1));
 		Assert.True (game.tile (0, 1) == null && game.tile (2, 1) == null);
 	}
+
+	[Fact]
+	public void leaving_through_the_banner_holds_ads_back_ten_minutes ()
+	{
+		BannerView.shown = null;
+		start ();
+		Assert.NotNull (BannerView.shown);
+		game.run ("ad");
+		Assert.Null (BannerView.shown);
+		Assert.True (DateTime.Now - Convert.ToDateTime (File.ReadAllText (data + "/chck.txt")) < TimeSpan.FromMinutes (1));
+		game.start ();
+		Assert.Null (BannerView.shown);
+		File.WriteAllText (data + "/chck.txt", DateTime.Now.AddMinutes (-11).ToString ());
+		game.start ();
+		Assert.NotNull (BannerView.shown);
+	}
 }
