@@ -829,7 +829,7 @@ public class main : MonoBehaviour
 					// adjacent slots.
 					Collider[] colls = Physics.OverlapSphere (choosedCell.transform.position, 1.5f);
 					foreach (Collider col in colls) {
-						if (col.gameObject.name == "cell_block") {
+						if (col.gameObject.name == "cell_block" && col.gameObject != choosedCell) {
 							cellDestroy (col.gameObject, false, false);
 						}
 					}

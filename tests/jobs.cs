@@ -210,4 +210,90 @@ public class jobs
 		game.start ();
 		Assert.NotNull (BannerView.shown);
 	}
+
+	[Fact]
+	public void bomb_blows_up_the_adjacent_blocks_and_a_tapped_block_once ()
+	{
+		start ();
+		name ("cell_block", (5, 3), (4, 3), (5, 2), (5, 4), (4, 2), (6, 4));
+		name ("cell_3", (6, 3));
+		int before = tiles;
+		game.run ("press bomb");
+		Assert.Equal (20, time);
+		game.run ("tap 5 3");
+		Assert.Equal (before - 4, tiles);
+		Assert.True (game.tile (5, 3) == null && game.tile (4, 3) == null && game.tile (5, 2) == null && game.tile (5, 4) == null);
+		Assert.Equal (1, explosions (5, 3));
+		Assert.Equal (1, played ("cellDestroy"));
+		game.run ("press bomb");
+		Assert.Equal (20, time);
+	}
+
+	[Fact]
+	public void cross_clears_the_blocks_in_the_row_and_column ()
+	{
+		start ();
+		name ("cell_3", (5, 3));
+		name ("cell_block", (0, 3), (5, 7), (6, 4));
+		var lines = Enumerable.Range (0, 128).Select (i => (column: i / 8, row: i % 8)).Where (s => s.column == 5 || s.row == 3).ToArray ();
+		int blocks = lines.Count (s => game.tile (s.column, s.row).name == "cell_block");
+		int before = tiles;
+		game.run ("press krest");
+		Assert.Equal (40, time);
+		game.run ("tap 5 3");
+		Assert.Equal (before - blocks, tiles);
+		Assert.All (lines, s => Assert.NotEqual ("cell_block", game.tile (s.column, s.row)?.name));
+	}
+
+	[Fact]
+	public void last_thirty_seconds_warn_every_sixth_second_then_time_is_out ()
+	{
+		start ();
+		main.Instance.changeTime (-70);
+		game.run ("wait 29");
+		Assert.Equal (5, played ("warn"));
+		Assert.DoesNotContain ("Time is out", game.board ());
+		game.run ("wait 1");
+		Assert.Contains ("Time is out", game.board ());
+	}
+
+	[Fact]
+	public void holding_opens_the_pause_menu ()
+	{
+		start ();
+		game.run ("hold");
+		Assert.Contains ("menu continue restart exit", game.board ());
+		int paused = time;
+		game.run ("wait 3");
+		Assert.Equal (paused, time);
+		game.run ("press continue");
+		game.run ("wait 1");
+		Assert.Equal (paused - 1, time);
+		Assert.DoesNotContain ("menu", game.board ());
+		string board = game.board ();
+		game.run ("hold");
+		game.run ("press restart");
+		Assert.Equal (100, time);
+		Assert.NotEqual (board.Split ('\n').Take (8), game.board ().Split ('\n').Take (8));
+		game.run ("hold");
+		game.run ("press exit");
+		Assert.True (Engine.quit);
+	}
+
+	[Fact]
+	public void gold_marks_a_tile_and_goes_with_it ()
+	{
+		start ();
+		Vector3 mark = main.Instance.goldCellPlane.transform.position;
+		int column = (int)(mark.x / 1.5f), row = (int)(mark.z / 1.5f), next = row == 7 ? 6 : row + 1;
+		GameObject gold = game.tile (column, row);
+		Assert.Equal (main.Instance.goldCell, gold);
+		Assert.NotEqual ("cell_block", gold.name);
+		Assert.Contains ($"gold {column} {row}", game.board ());
+		name (gold.name, (column, next));
+		match ((column, row), (column, next));
+		Assert.DoesNotContain ("gold", game.board ());
+		game.run ("wait 20");
+		Assert.Contains ("gold", game.board ());
+	}
 }
