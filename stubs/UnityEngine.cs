@@ -426,8 +426,7 @@ namespace UnityEngine
 
 		public Bounds bounds => new Bounds (transform.position, transform.localScale);
 
-		public bool isVisible => Engine.scene.Contains (gameObject) && gameObject.activeSelf
-		&& Engine.scene.Where (g => g.activeSelf).Select (g => g.GetComponent<Camera> ()).Any (c => c != null && c.enabled && c.sees (bounds));
+		public bool isVisible => gameObject.activeSelf && Engine.scene.Where (g => g.activeSelf).Select (g => g.GetComponent<Camera> ()).Any (c => c != null && c.enabled && c.sees (bounds));
 	}
 
 	public class Material : Object
