@@ -330,6 +330,7 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
+		public Bounds bounds => new Bounds (transform.position, transform.localScale);
 	}
 
 	public class BoxCollider : Collider
@@ -341,11 +342,6 @@ namespace UnityEngine
 		static IEnumerable<Collider> colliders ()
 		{
 			return Engine.scene.Where (g => g.activeSelf).Select (g => g.GetComponent<Collider> ()).Where (c => c != null);
-		}
-
-		static Bounds box (Collider c)
-		{
-			return new Bounds (c.transform.position, c.transform.localScale);
 		}
 
 		static bool slab (float o, float d, float min, float max, ref float near, ref float far)
@@ -363,7 +359,7 @@ namespace UnityEngine
 			List<RaycastHit> hits = new List<RaycastHit> ();
 			Vector3 d = direction.normalized;
 			foreach (Collider c in colliders ()) {
-				Bounds b = box (c);
+				Bounds b = c.bounds;
 				float near = float.MinValue, far = float.MaxValue;
 				if (slab (origin.x, d.x, b.min.x, b.max.x, ref near, ref far) && slab (origin.y, d.y, b.min.y, b.max.y, ref near, ref far)
 				    && slab (origin.z, d.z, b.min.z, b.max.z, ref near, ref far) && near > 0 && near <= far && near <= maxDistance)
@@ -387,7 +383,7 @@ namespace UnityEngine
 		public static Collider[] OverlapSphere (Vector3 position, float radius)
 		{
 			return colliders ().Where (c => {
-				Bounds b = box (c);
+				Bounds b = c.bounds;
 				Vector3 p = new Vector3 (Math.Clamp (position.x, b.min.x, b.max.x), Math.Clamp (position.y, b.min.y, b.max.y), Math.Clamp (position.z, b.min.z, b.max.z));
 				return (p - position).magnitude <= radius;
 			}).ToArray ();
