@@ -122,7 +122,7 @@ public class main : MonoBehaviour
 		GameObject tempCell = null;
 		Vector3 pos = Vector3.zero;
 		while (true) {
-			if (!pause) {
+			if (!pause && allCellsList.Exists (c => c != null && !c.name.Contains ("block"))) {
 				while ((true)) {
 					// This retries until it draws a non-block tile.
 					tempCell = allCellsList [UnityEngine.Random.Range (0, allCellsList.Count)];

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using GoogleMobileAds.Api;
 using UnityEngine;
 using Xunit;
@@ -151,6 +152,10 @@ public class jobs
 		game.run ("wait 25");
 		Assert.Equal (score, time);
 		Assert.Contains ("Congratulations! Score: " + score, game.board ());
+		game.run ("hold");
+		game.run ("press continue");
+		Assert.True (Task.Run (() => game.run ("wait 20")).Wait (10000));
+		Assert.DoesNotContain ("gold", game.board ());
 		game.start ();
 		main.Instance.changeTime (-10);
 		win ();
