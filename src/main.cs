@@ -84,7 +84,7 @@ public class main : MonoBehaviour
 		StartCoroutine (timer ());
 		lightCell = Instantiate (lightCellPrefab);
 		goldCellPlane = Instantiate (goldcellPrefab);
-		lightCell.name = "cell_" + 100.ToString ();
+		lightCell.name = "cell_100";
 		lightCell.SetActive (false);
 
 		sounds = sounds.Instance;
@@ -123,7 +123,7 @@ public class main : MonoBehaviour
 		Vector3 pos = Vector3.zero;
 		while (true) {
 			if (!pause && allCellsList.Exists (c => c != null && !c.name.Contains ("block"))) {
-				while ((true)) {
+				while (true) {
 					// This retries until it draws a non-block tile.
 					tempCell = allCellsList [UnityEngine.Random.Range (0, allCellsList.Count)];
 					if (tempCell != null && !tempCell.name.Contains ("block")) {
@@ -307,7 +307,7 @@ public class main : MonoBehaviour
 			} else {
 				// The same picture is never drawn twice in a row; prev starts at 20, outside the
 				// valid range 0..12, so the first draw is always accepted.
-				while ((true)) {
+				while (true) {
 					index = UnityEngine.Random.Range (0, textures.Count);
 					if (index != prev) { 
 						prev = index;
