@@ -172,7 +172,6 @@ public class main : MonoBehaviour
 		// buttons fill the space under the grid.
 		float distance = camera.WorldToScreenPoint (nizCell.transform.position - new Vector3 (0, 0, nizCell.GetComponent<Renderer> ().bounds.size.z / 1.5f)).y;
 		Vector2 buttonSize = new Vector2 (distance, distance);
-		Vector3 buttonBombPos = new Vector3 (buttonSize.x / 2, buttonSize.y, 0);
 
 		buttonBuyBomb.GetComponent<RectTransform> ().sizeDelta = buttonSize;
 		buttonBuyKrest.GetComponent<RectTransform> ().sizeDelta = buttonSize;
@@ -184,7 +183,6 @@ public class main : MonoBehaviour
 		textTime3.fontSize = textTime2.fontSize;
 		textTime4.fontSize = textTime2.fontSize;
 
-		buttonBombPos.y -= buttonSize.y + screenHeight / 30;
 		float margin = screenHeight / 200;
 		buttonBuyBomb.transform.position = new Vector3 (buttonSize.x / 2 + margin, buttonSize.y / 2 + margin, 0);
 		buttonBuyBomb.onClick.AddListener (() => {
@@ -207,7 +205,6 @@ public class main : MonoBehaviour
 		textWOLinfo.fontSize = (int)buttonWOLSize.y / 4;
 		buttonWOLContinue.GetComponentInChildren<Text> ().fontSize = (int)buttonWOLSize.y / 2;
 
-		buttonWOLPos = new Vector3 (screenWidth / 2, screenHeight / 2 + buttonWOLSize.y + screenHeight / 30, 0);
 		textWOLinfo.transform.position = buttonWOLPos;
 		buttonWOLContinue.transform.position = buttonWOLPos;
 		buttonWOLPos.y -= buttonWOLSize.y + screenHeight / 30;
@@ -339,7 +336,6 @@ public class main : MonoBehaviour
 		fillCellArray (64);
 
 
-		int counter = 0;
 		float x = 0;
 		float z = 0;
 		GameObject tempCell = null;
@@ -355,7 +351,6 @@ public class main : MonoBehaviour
 				tempCell.transform.position = new Vector3 (x, 0, z);
 				allCellsList.Add (tempCell);
 				z += 1.5f;
-				counter++;
 				cellsArray.Remove (tempCell);
 			}
 			x += 1.5f;
