@@ -288,7 +288,7 @@ public class main : MonoBehaviour
 		int r = 0;
 		int prev = 20;
 		int i = 0;
-		GameObject blk = null;
+		GameObject pairCell = null;
 
 		while (i < max) {
 			i++;
@@ -319,9 +319,9 @@ public class main : MonoBehaviour
 			cellsArray.Add (tempCell);
 			// Every generated tile is cloned straight away, so the pool always holds its tiles in
 			// identical pairs, blocks included. This keeps every non-block tile matchable.
-			blk = Instantiate (tempCell);
-			blk.name = tempCell.name;
-			cellsArray.Add (blk);
+			pairCell = Instantiate (tempCell);
+			pairCell.name = tempCell.name;
+			cellsArray.Add (pairCell);
 		}
 	}
 
@@ -475,15 +475,15 @@ public class main : MonoBehaviour
 		if (par == 2) { //Удаление пары
 			par = 0;
 			if (!cell.name.Contains ("cell_block")) {
-				bool win = false;
+				bool normalCellsLeft = false;
 				// The board is won when no tile other than blocks remains; blocks alone never keep
 				// the game running.
 				foreach (GameObject c in allCellsList) {
 					if (c != null && c.name != "cell_block") {
-						win = true;
+						normalCellsLeft = true;
 					}
 				}
-				if (!win) {
+				if (!normalCellsLeft) {
 					string url = Application.persistentDataPath + "/rcrd.txt";
 					int record = 0;
 					if (File.Exists (url)) {
