@@ -615,7 +615,7 @@ public class main : MonoBehaviour
 		Vector3 pointStart = Vector3.zero;
 		Vector3 pointEnd = Vector3.zero;
 		// This searches for a path with two turns. First it scans lines parallel to x at z =
-		// 0..13.5, including z = -1.5, which lies outside the grid. Then it scans lines parallel
+		// -1.5..12, one step outside the grid on either side. Then it scans lines parallel
 		// to z at x = -1.5..24 with the start and end z kept. The last valid pair found wins.
 		float z = -1.5f;
 		float x = -3;
